@@ -18,7 +18,7 @@ public partial class XPSystemMulti : Script
         lastInputWasController = !GTA.Native.Function.Call<bool>((GTA.Native.Hash)0xA571D46727E2B718, 2);
         // The ledger combo only counts while the last input came from a controller. The first
         // button must be held and the second just pressed.
-        bool flag = lastInputWasController && GTA.Game.IsControlPressed(XPSystemMulti.LedgerCombo1) && GTA.Game.IsControlJustPressed(XPSystemMulti.LedgerCombo2);
+        bool flag = lastInputWasController && GTA.Game.IsControlPressed(LedgerCombo1) && GTA.Game.IsControlJustPressed(LedgerCombo2);
         // The toggle fires only on the tick the combo goes from false to true. Without this,
         // holding the buttons would flip the menu every frame.
         if (flag && !comboPressedLastTick)

@@ -714,6 +714,7 @@ public partial class XPSystemMulti : Script
                 AddItem(ItemType.Ayahuasca, 1);
                 break;
         }
+        SaveInventory();
 
         GTA.UI.Notification.PostTicker($"{packageId} received!", false, true);
     }

@@ -273,9 +273,9 @@ public partial class XPSystemMulti : Script
 
             default:
                 // This range test relies on the food item types being declared next to each other,
-                // from Food7Boost to Food2Boost, in the ItemType enum. Reordering the enum changes
+                // from Food1 to Food9, in the ItemType enum. Reordering the enum changes
                 // which items count as food.
-                if (type >= ItemType.Food7Boost && type <= ItemType.Food2Boost)
+                if (type >= ItemType.Food1 && type <= ItemType.Food9)
                 {
                     ActivateFood(type);
                     used = true;

@@ -11,15 +11,6 @@ using LemonUI.Menus;
 public partial class XPSystemMulti : Script
 {
     /// <summary>
-    /// Health added by ActivateCamel; it is added to current health and then capped at MaxHealth.
-    /// </summary>
-    int _camelboost;
-    /// <summary>
-    /// Health added by ActivateCokecaine; it is added to current health and then capped at
-    /// MaxHealth.
-    /// </summary>
-    int _cokecaineboost;
-    /// <summary>
     /// Needs both a wanted level and the player in cover. It stops police from pursuing and
     /// dispatching, clears cops within 150 units, and records a 30 s end time so the effect is
     /// saved.

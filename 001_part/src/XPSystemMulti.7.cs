@@ -384,7 +384,7 @@ public partial class XPSystemMulti : Script
 
         // An unknown or empty rank key falls back to a dim grey tattoo sprite instead of throwing
         // on lookup.
-        var rankVisual = (!string.IsNullOrEmpty(rankKey) && RankVisuals.ContainsKey(rankKey))
+        (string txd, string tex, Color tint) rankVisual = (!string.IsNullOrEmpty(rankKey) && RankVisuals.ContainsKey(rankKey))
                          ? RankVisuals[rankKey]
                          : ("mptattoostshirts_feed", "feed_tattoo_14", Color.DimGray);
 
@@ -407,7 +407,7 @@ public partial class XPSystemMulti : Script
         rankText.Draw();
         // ----------------------------------------------------------------
         // 2) INTERVAL-ICON ROW (right side – same vertical band y = 5)
-        var intervalVisual = (!string.IsNullOrEmpty(currentCharacter.intervalIconKey) &&
+        (string txd, string tex, Color tint) intervalVisual = (!string.IsNullOrEmpty(currentCharacter.intervalIconKey) &&
                                IntervalIcons.ContainsKey(currentCharacter.intervalIconKey))
                              ? IntervalIcons[currentCharacter.intervalIconKey]
                              : ("mptattoostshirts_feed", "feed_tattoo_14", Color.DimGray);

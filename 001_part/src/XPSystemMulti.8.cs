@@ -392,9 +392,9 @@ public partial class XPSystemMulti : Script
                 p.Model != _Supplier07 &&
                 p.Model != _Supplier08 &&
                 p.Model != _Supplier09 &&
-                (Model)p.Handle != _Excemption01 &&
-                (Model)p.Handle != _Excemption02 &&
-                (Model)p.Handle != _Excemption03
+                p.Model != _Excemption01 &&
+                p.Model != _Excemption02 &&
+                p.Model != _Excemption03
             )
             .OrderBy(p => p.Position.DistanceTo(player.Position))
             .FirstOrDefault();

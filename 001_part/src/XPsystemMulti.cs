@@ -10,7 +10,6 @@ using GTA.Native;
 using GTA.UI;
 using LemonUI;
 using LemonUI.Menus;
-using LemonUI.TimerBars;
 using Control = GTA.Control;
 
 public partial class XPSystemMulti : Script
@@ -394,6 +393,9 @@ public partial class XPSystemMulti : Script
     private int _mkUltraEndTime = 0;
     private const int MKULTRA_DURATION = 90000; // 90 seconds
 
+    /// <summary>
+    /// Health added by ActivateCamel; it is added to current health and then capped at MaxHealth.
+    /// </summary>
     private int _camelboost = 75;
 
 
@@ -449,6 +451,10 @@ public partial class XPSystemMulti : Script
     private Dictionary<ItemType, int> _itemPrices = new Dictionary<ItemType, int>();
 
     // Boost integers
+    /// <summary>
+    /// Health added by ActivateCokecaine; it is added to current health and then capped at
+    /// MaxHealth.
+    /// </summary>
     private int _cokecaineboost = -30;
     private int _methboost = -50;
     private int _fentboost = -90;
