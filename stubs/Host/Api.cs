@@ -63,7 +63,7 @@ namespace GTA
     {
         internal Player(Ped character) { Character = character; }
 
-        public Ped Character { get; }
+        public Ped Character { get; internal set; }
         public int Money { get; set; }
         public int WantedLevel { get; set; }
         public Wanted Wanted => new Wanted(this);

@@ -131,6 +131,7 @@ namespace GTA
             }
 
             foreach (Script script in scripts.ToList()) Run(script, () => script.RaiseAborted());
+            Sim.Print($"left in the world: {Sim.Peds.Count - 1} peds, {Sim.Vehicles.Count} vehicles, {Sim.Blips.Count} blips");
             return 0;
         }
 
@@ -221,8 +222,22 @@ namespace GTA
                         return true;
                     }
                 case "model":
-                    player.Model = new Model(Hash(w[1]));
-                    return true;
+                    {
+                        // As in the game, another model gives the player a new ped in the old one's place.
+                        Ped ped = Sim.AddPed(new Model(Hash(w[1])), player.Position, false);
+                        player.Delete();
+                        Sim.Player.Character = ped;
+                        return true;
+                    }
+                case "despawn":
+                    {
+                        int handle = Int(w[1]);
+                        Entity entity = Sim.Peds.FirstOrDefault(p => p.Handle == handle && p != player) ??
+                                        (Entity)Sim.Vehicles.FirstOrDefault(v => v.Handle == handle);
+                        if (entity != null) entity.Delete();
+                        else Sim.Blips.First(b => b.Handle == handle).Delete();
+                        return true;
+                    }
                 case "screen":
                     foreach (string item in lastDrawing) Sim.Print("screen: " + item);
                     return true;
