@@ -95,7 +95,6 @@ namespace GTA
         /// </summary>
         private static int Main(string[] args)
         {
-            Console.Out.Flush();
             Directory.CreateDirectory("scripts");
             foreach (string path in args)
             {
