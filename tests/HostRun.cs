@@ -62,4 +62,11 @@ internal sealed class HostRun
     }
 
     public int Count(string text) => Regex.Matches(Output, Regex.Escape(text)).Count;
+
+    /// <summary>
+    /// An INI with the default player's character section, its lines separated by ';'.
+    /// </summary>
+    public static string CharacterIni(string lines) => "[Character_225514697]\n" + lines.Replace(";", "\n") + "\n";
+
+    public static string Repeat(string text, int times) => string.Concat(Enumerable.Repeat(text, times));
 }

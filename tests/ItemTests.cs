@@ -8,8 +8,6 @@ public class ItemTests
     private const string OpenInventory = "tick\nkey U\nkey Down\nkey Down\nkey Return\nkey Down\n";
     private const string Normal = "time scale 1 sprint 1 weapon damage 1 melee damage 1";
 
-    private static string Ini(string items) => "[Character_225514697]\n" + items.Replace(";", "\n") + "\n";
-
     private static string[] Worlds(HostRun run) => Regex.Split(run.Output, "(?=world: player)").Skip(1).ToArray();
 
     [Theory]
@@ -33,7 +31,7 @@ public class ItemTests
     {
         HostRun run = HostRun.Start(
             $"{setup}\n{OpenInventory}key Return\ntick\nworld\nscreen\nwait {duration - 1000}\nworld\nscreen\nwait 2000\nworld\nscreen",
-            Ini($"Item_{item} = 2"));
+            HostRun.CharacterIni($"Item_{item} = 2"));
         string[] worlds = Worlds(run);
 
         Assert.DoesNotContain("aborted", run.Output);
@@ -58,7 +56,7 @@ public class ItemTests
     [Fact]
     public void FoodRestoresHealthUpToTheMaximum()
     {
-        HostRun run = HostRun.Start($"damage 100\n{OpenInventory}key Return\nkey Return\nworld", Ini("Item_Food1 = 2"));
+        HostRun run = HostRun.Start($"damage 100\n{OpenInventory}key Return\nkey Return\nworld", HostRun.CharacterIni("Item_Food1 = 2"));
 
         Assert.Contains("ticker: Nissin Cup Noodles consumed. Health +70 (170/200)", run.Output);
         Assert.Contains("ticker: Nissin Cup Noodles consumed. Health +70 (200/200)", run.Output);
@@ -71,7 +69,7 @@ public class ItemTests
     {
         // The used rows vanish, so the same row holds Weed, then RedBull, then W.A.T.E.R.
         HostRun run = HostRun.Start($"{OpenInventory}key Return\nkey Return\nworld\nkey Return\nworld\nwait 130000",
-            Ini("Item_Weed = 1;Item_RedBullED = 1;Item_WATER = 1"));
+            HostRun.CharacterIni("Item_Weed = 1;Item_RedBullED = 1;Item_WATER = 1"));
         string[] worlds = Worlds(run);
 
         Assert.Contains("health 400/400", worlds[0]);
@@ -88,7 +86,7 @@ public class ItemTests
     {
         HostRun run = HostRun.Start(
             $"wanted 3\ncover on\nspawn s_m_y_cop_01 10 0 cop\nspawn a_m_y_hipster_01 5 5\n{OpenInventory}key Return\nworld\nkey Return\nworld\nwait 31000",
-            Ini("Item_CADR_RedeemCode = 1;Item_NCIC_BioAlter = 1"));
+            HostRun.CharacterIni("Item_CADR_RedeemCode = 1;Item_NCIC_BioAlter = 1"));
         string[] worlds = Worlds(run);
         string[] peds = Regex.Matches(run.Output, @"^ped (\d+)", RegexOptions.Multiline).Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
 
@@ -112,8 +110,8 @@ public class ItemTests
     public void RefusedItemIsNotConsumed(string item, string setup, int uses, string refusal)
     {
         // Holding as many as are used: every use before the last succeeds, the last is refused and one is left.
-        string use = string.Concat(Enumerable.Repeat("key Return\n", uses));
-        HostRun run = HostRun.Start($"{setup}\n{OpenInventory}{use}world", Ini($"Item_{item} = {uses}"));
+        string use = HostRun.Repeat("key Return\n", uses);
+        HostRun run = HostRun.Start($"{setup}\n{OpenInventory}{use}world", HostRun.CharacterIni($"Item_{item} = {uses}"));
 
         Assert.Equal(1, run.Count("ticker: " + refusal));
         Assert.Contains("police ignore off dispatch cops on", run.Output);
@@ -124,7 +122,7 @@ public class ItemTests
     public void KevlarAbsorbsDamageAndTheOverflowFallsToHealth()
     {
         HostRun run = HostRun.Start($"{OpenInventory}key Return\ndamage 60\ntick 2\nworld\nscreen\ndamage 90\ntick 2\nworld\nscreen",
-            Ini("Item_Kevlar_G = 1"));
+            HostRun.CharacterIni("Item_Kevlar_G = 1"));
         string[] worlds = Worlds(run);
 
         Assert.Contains("ticker: Kevlar Garment applied. Protection: 100/600", run.Output);

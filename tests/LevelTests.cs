@@ -10,9 +10,6 @@ public class LevelTests
     private static string Ini(string character, string other = "") =>
         other + "\n[" + Char + "]\nIntervalStartMinutes = 720\n" + character + "\n";
 
-    private static string Repeat(string command, int times) =>
-        string.Concat(Enumerable.Repeat(command + "\n", times));
-
     // The screen lines drawn before the n-th `world`, as Shot takes them.
     private static string[] Screen(HostRun run, int n) =>
         run.Output.Split(new[] { "world: player at" }, StringSplitOptions.None)[n]
@@ -67,7 +64,7 @@ public class LevelTests
     [InlineData(12, "Item_Ayahuasca", "1")]
     public void EachLevelUpChoiceGivesItsOwnReward(int downs, string key, string value)
     {
-        HostRun run = HostRun.Start("tick\nmoney 100\ntick\n" + Repeat("key Down", downs) + "key Return\ntick 3",
+        HostRun run = HostRun.Start("tick\nmoney 100\ntick\n" + HostRun.Repeat("key Down\n", downs) + "key Return\ntick 3",
                                     Ini("", "[XP]\nXPPerLevel = 15\n"));
         Assert.Equal(value, run.IniValue(Char, key));
     }
@@ -114,8 +111,8 @@ public class LevelTests
     {
         HostRun run = HostRun.Start("tick\nmoney 500\ntick\nkey U\n" + Shot + "key Down\n" + Shot +
                                     "key U\ntick\n" + Shot + "pad VehicleAim ScriptPadDown\ntick\n" + Shot +
-                                    "key Down\nkey Return\ntick\n" + Shot + Repeat("key Down", 4) + "key Return\ntick\n" + Shot +
-                                    Repeat("key Down", 5) + "key Return\ntick\n" + Shot + "key Down\nkey Return\ntick\n" + Shot,
+                                    "key Down\nkey Return\ntick\n" + Shot + HostRun.Repeat("key Down\n", 4) + "key Return\ntick\n" + Shot +
+                                    HostRun.Repeat("key Down\n", 5) + "key Return\ntick\n" + Shot + "key Down\nkey Return\ntick\n" + Shot,
                                     Ini("Kills = 3\nItem_Food1 = 1\nItem_Weed = 1\nItem_GPU1 = 1"));
         Assert.Contains("screen: Life Ledger", Screen(run, 0));
         Assert.Contains("screen: Errand Boy I - Level 1", Screen(run, 0));

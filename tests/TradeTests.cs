@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -13,14 +12,9 @@ public class TradeTests
     private const string OpenSellList = "key Escape\nkey E\nkey Down\nkey Return\n";
     private static readonly float[] Markups = { 1.10f, 1.20f, 1.30f, 1.35f, 1.5f };
 
-    private static string Ini(string items) => $"[{Char}]\n" + items.Replace(";", "\n") + "\n";
-
-    private static string Repeat(string text, int times) =>
-        new StringBuilder().Insert(0, text, times).ToString();
-
     // Ledger -> Inventory, then `downs` rows down and use that item.
     private static string UseFromLedger(int downs) =>
-        "key U\nkey Down\nkey Down\nkey Return\n" + Repeat("key Down\n", downs) + "key Return\n";
+        "key U\nkey Down\nkey Down\nkey Return\n" + HostRun.Repeat("key Down\n", downs) + "key Return\n";
 
     private static int Money(HostRun run) =>
         int.Parse(Regex.Match(run.Output, @"world: player .* money (\d+) wanted").Groups[1].Value);
@@ -107,8 +101,8 @@ public class TradeTests
         HostRun run = HostRun.Start(
             "spawn -1800524916 1 0\nwait 500\nkey Y\npad FrontendY\ntick\nscreen\n" +
             "spawn a_m_y_hipster_01 0 1\nwait 500\nkey Y\ntick\nscreen\nkey Down\n" +
-            Repeat("key Return\nwait 200\n", 5) + "pad FrontendY\ntick\nscreen\nworld",
-            Ini("Item_Camel = 6"));
+            HostRun.Repeat("key Return\nwait 200\n", 5) + "pad FrontendY\ntick\nscreen\nworld",
+            HostRun.CharacterIni("Item_Camel = 6"));
 
         int buyerSpawned = run.Output.LastIndexOf("\nped ", StringComparison.Ordinal);
         Assert.DoesNotContain("subtitle: Press Y", run.Output.Substring(0, buyerSpawned));
@@ -132,7 +126,7 @@ public class TradeTests
     public void RefusedTrade_LeavesCashAndItemsUntouched(string commands, string items, string refusal,
                                                          int weedLeft, int money)
     {
-        HostRun run = HostRun.Start(commands + "world", Ini(items));
+        HostRun run = HostRun.Start(commands + "world", HostRun.CharacterIni(items));
 
         Assert.Contains(refusal, run.Output);
         Assert.DoesNotContain("ticker: Obtained", run.Output);
@@ -150,8 +144,8 @@ public class TradeTests
             "money 15000\nwait 500\n" + AtSupplier + OpenBuyList + "key Down\nkey Down\ntick\nscreen\nkey Return\n" +
             OpenSellList + "key Down\nkey Down\nkey Return\nkey Escape\n" +
             "goto 0 0 0\nspawn a_m_y_hipster_01 1 0\nwait 500\nkey Y\nkey Down\n" +
-            Repeat("key Return\nwait 200\n", 6) + "world",
-            Ini("Item_Camel = 5;Item_Perfume = 1;Item_MKultra_731 = 1"));
+            HostRun.Repeat("key Return\nwait 200\n", 6) + "world",
+            HostRun.CharacterIni("Item_Camel = 5;Item_Perfume = 1;Item_MKultra_731 = 1"));
 
         Assert.Contains("ticker: Perfume applied", run.Output);
         Assert.Contains("ticker: MKultra-731 Perfume applied", run.Output);
@@ -167,15 +161,15 @@ public class TradeTests
     }
 
     private static string StoreTrades(bool illegal) =>
-        "wait 500\nmoney 2000000\nwait 500\n" + AtSupplier + OpenBuyList + Repeat("key Down\n", illegal ? 2 : 5) +
-        Repeat("key Return\nwait 1500\n", 50);
+        "wait 500\nmoney 2000000\nwait 500\n" + AtSupplier + OpenBuyList + HostRun.Repeat("key Down\n", illegal ? 2 : 5) +
+        HostRun.Repeat("key Return\nwait 1500\n", 50);
 
     // 13 buyers, each taking at least 4 sales under perfume, 1.65 s apart.
     private static string StreetSales() =>
         "wait 500\n" + string.Concat(Enumerable.Range(0, 13).Select(i => $"spawn a_m_y_hipster_01 {10 * i + 1} 0\n")) +
         UseFromLedger(1) + "key Escape\n" +
         string.Concat(Enumerable.Range(0, 13).Select(i =>
-            $"goto {10 * i} 0 0\nkey Y\n" + (i == 0 ? "key Down\n" : "") + Repeat("key Return\nwait 200\n", 5)));
+            $"goto {10 * i} 0 0\nkey Y\n" + (i == 0 ? "key Down\n" : "") + HostRun.Repeat("key Return\nwait 200\n", 5)));
 
     [Theory]
     [InlineData(true, true, "OG enhancer")]
@@ -185,7 +179,7 @@ public class TradeTests
     public void IllegalTradesPastFifteen_RaiseWantedStarsUpToThree_LegalOnesNever(bool store, bool illegal, string item)
     {
         HostRun run = HostRun.Start((store ? StoreTrades(illegal) : StreetSales()) + "world",
-                                    store ? null : Ini("Item_Perfume = 1;Item_" + (illegal ? "Cokecaine" : "GPU1") + " = 70"));
+                                    store ? null : HostRun.CharacterIni("Item_Perfume = 1;Item_" + (illegal ? "Cokecaine" : "GPU1") + " = 70"));
 
         string trade = store ? "ticker: Obtained " + item : "ticker: Sold " + item;
         List<int> trades = run.Lines.Select((l, i) => l.StartsWith(trade) ? i : -1).Where(i => i >= 0).ToList();
