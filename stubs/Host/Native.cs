@@ -96,8 +96,7 @@ namespace GTA.Native
                 case (ulong)Hash.CLEAR_AREA_OF_COPS:
                     {
                         var centre = new Vector3(Float(args[0]), Float(args[1]), Float(args[2]));
-                        var cop = (RelationshipGroup)Game.GenerateHash("COP");
-                        foreach (Ped ped in Sim.Peds.Where(p => p.RelationshipGroup == cop &&
+                        foreach (Ped ped in Sim.Peds.Where(p => p.RelationshipGroup == Sim.CopGroup &&
                                                                 p.Position.DistanceTo(centre) <= Float(args[3])).ToList())
                             ped.Delete();
                         return null;

@@ -27,6 +27,7 @@ namespace GTA
         public static readonly HashSet<string> AnimDicts = new HashSet<string>();
         public static readonly HashSet<ScreenEffect> Effects = new HashSet<ScreenEffect>();
         public static List<string> Drawing = new List<string>();
+        public static readonly RelationshipGroup CopGroup = (RelationshipGroup)Game.GenerateHash("COP");
 
         public static readonly Player Player =
             new Player(AddPed(new Model(Game.GenerateHash("player_zero")), new Vector3(0, 0, 0), false));
@@ -50,7 +51,7 @@ namespace GTA
 
         public static Ped AddPed(Model model, Vector3 position, bool cop)
         {
-            var ped = new Ped(model, position, (RelationshipGroup)Game.GenerateHash(cop ? "COP" : "CIVMALE"));
+            var ped = new Ped(model, position, cop ? CopGroup : (RelationshipGroup)Game.GenerateHash("CIVMALE"));
             Peds.Add(ped);
             return ped;
         }
@@ -300,7 +301,7 @@ namespace GTA
             foreach (Weapon weapon in c.weapons) Sim.Print($"world: weapon {(int)weapon.Hash} ammo {weapon.Ammo}");
             foreach (Ped ped in Sim.Peds.Where(x => x != c))
                 Sim.Print($"world: ped {ped.Handle} model {ped.Model.Hash} at {ped.Position} health {ped.Health}" +
-                          $"{(ped.IsDead ? " dead" : "")}{(ped.RelationshipGroup == (RelationshipGroup)Game.GenerateHash("COP") ? " cop" : "")}" +
+                          $"{(ped.IsDead ? " dead" : "")}{(ped.RelationshipGroup == Sim.CopGroup ? " cop" : "")}" +
                           $"{(ped.IsPersistent ? " persistent" : "")} task '{ped.task}' anim '{ped.animDict}/{ped.animName}'");
             foreach (Vehicle vehicle in Sim.Vehicles)
                 Sim.Print($"world: vehicle {vehicle.Handle} model {vehicle.Model.Hash} at {vehicle.Position}{(vehicle.IsPersistent ? " persistent" : "")}");
