@@ -34,6 +34,16 @@ public class ProgressTests
     }
 
     [Fact]
+    public void SupplierAndCarWhoseModelsLoadLateTakeTheirOwnSpots()
+    {
+        HostRun run = HostRun.Start("stream 1126998116 off\nstream 699456151 off\ntick\nstream 1126998116 on\nstream 699456151 on\ntick\nworld");
+        Assert.Single(run.Lines, l => l.StartsWith("world: ped ") && l.Contains(" model 1126998116 at (-293.6, -301.68"));
+        Assert.Single(run.Lines, l => l.StartsWith("world: ped ") && l.Contains(" model -1955548155 "));
+        Assert.Single(run.Lines, l => l.StartsWith("world: vehicle ") && l.Contains(" model 699456151 at (-3178.58, 1246.49"));
+        Assert.Single(run.Lines, l => l.StartsWith("world: vehicle ") && l.Contains(" model 1488164764 "));
+    }
+
+    [Fact]
     public void KillWithin500GivesWastedOnceAndFartherKillNothing()
     {
         HostRun run = HostRun.Start("tick\nspawn a_m_y_hipster_01 600 0\nkill 25\ntick 20\nspawn a_m_y_hipster_01 10 0\nkill 26\ntick 20");

@@ -116,9 +116,10 @@ public class HoboSpawner : Script
                 // A duration of -1 makes the stand-still task last indefinitely.
                 ped.Task.StandStill(-1);
 
-                // Overwrite the slot when it exists, otherwise append. The append lands at index
-                // only when Count equals index, which the ascending loop in OnTick provides when
-                // every earlier slot is filled.
+                // Overwrite the slot when it exists, otherwise append. Earlier slots whose spawn
+                // failed are filled with null first, so the append lands at index and those
+                // slots are retried on a later tick.
+                while (spawnedPeds.Count < index) spawnedPeds.Add(null);
                 if (spawnedPeds.Count > index)
                     spawnedPeds[index] = ped;
                 else
@@ -150,6 +151,7 @@ public class HoboSpawner : Script
             {
                 veh.IsPersistent = true;
 
+                while (spawnedVehicles.Count < index) spawnedVehicles.Add(null);
                 if (spawnedVehicles.Count > index)
                     spawnedVehicles[index] = veh;
                 else

@@ -194,10 +194,13 @@ namespace GTA
         public int Hash { get; }
         public bool IsLoaded => Sim.LoadedModels.Contains(Hash);
 
+        /// <summary>
+        /// A model the stream command has switched off fails to load, as a missing model does in the game.
+        /// </summary>
         public bool Request(int timeout)
         {
-            Sim.LoadedModels.Add(Hash);
-            return true;
+            if (!Sim.UnstreamedModels.Contains(Hash)) Sim.LoadedModels.Add(Hash);
+            return IsLoaded;
         }
 
         public void MarkAsNoLongerNeeded() => Sim.LoadedModels.Remove(Hash);

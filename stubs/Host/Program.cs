@@ -24,6 +24,7 @@ namespace GTA
         public static readonly List<Vehicle> Vehicles = new List<Vehicle>();
         public static readonly List<Blip> Blips = new List<Blip>();
         public static readonly HashSet<int> LoadedModels = new HashSet<int>();
+        public static readonly HashSet<int> UnstreamedModels = new HashSet<int>();
         public static readonly HashSet<string> AnimDicts = new HashSet<string>();
         public static readonly HashSet<ScreenEffect> Effects = new HashSet<ScreenEffect>();
         public static List<string> Drawing = new List<string>();
@@ -229,6 +230,10 @@ namespace GTA
                         Sim.Player.Character = ped;
                         return true;
                     }
+                case "stream":
+                    if (OnOff(w[2])) Sim.UnstreamedModels.Remove(Hash(w[1]));
+                    else Sim.UnstreamedModels.Add(Hash(w[1]));
+                    return true;
                 case "despawn":
                     {
                         int handle = Int(w[1]);
