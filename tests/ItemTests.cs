@@ -107,6 +107,8 @@ public class ItemTests
     [InlineData("WATER", "", 1, "No active drug effects to remove.")]
     [InlineData("CADR_RedeemCode", "wanted 3", 1, "CADR token failed: Take cover first or Already active.")]
     [InlineData("NCIC_BioAlter", "wanted 3", 1, "NCIC Bio-Alter token failed: Active CADR required or No wanted level.")]
+    [InlineData("CADR_RedeemCode", "cover on", 1, "CADR token failed: No active police pursuit.")]
+    [InlineData("Kevlar_G", "", 7, "Kevlar capacity at maximum.")]
     public void RefusedItemIsNotConsumed(string item, string setup, int uses, string refusal)
     {
         // Holding as many as are used: every use before the last succeeds, the last is refused and one is left.
@@ -116,6 +118,16 @@ public class ItemTests
         Assert.Equal(1, run.Count("ticker: " + refusal));
         Assert.Contains("police ignore off dispatch cops on", run.Output);
         Assert.Equal("1", run.IniValue("Character_225514697", "Item_" + item));
+    }
+
+    [Fact]
+    public void MethWearsOffWhenThePlayerSwitchesCharacter()
+    {
+        HostRun run = HostRun.Start($"{OpenInventory}key Return\ntick\nmodel 123\ntick 2\nworld", HostRun.CharacterIni("Item_Meth = 1"));
+
+        Assert.Contains("ticker: Blue Sky Meth smoked.", run.Output);
+        Assert.Contains("model 123 ", run.Output);
+        Assert.Contains(Normal, run.Output);
     }
 
     [Fact]

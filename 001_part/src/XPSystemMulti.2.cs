@@ -485,14 +485,15 @@ public partial class XPSystemMulti : Script
         stats.PerfumeDurationBonus = settings.GetValue<int>(section, "PerfumeDurationBonus", 0);
         stats.PermanentHealthBoost = settings.GetValue<int>(section, "PermanentHealthBoost", 0);
         GTA.Ped boostedPed = GTA.Game.Player.Character;
-        // The permanent boost is added on top of the ped's current max health and health at every
-        // load. The result depends on what the ped held before the load.
-        boostedPed.MaxHealth = boostedPed.MaxHealth + stats.PermanentHealthBoost;
+        // The permanent boost is added on top of the ped's current max health and health once per
+        // ped, so a ped taken over again after a switch keeps the boost it already carries.
+        int healthBoost = _healthBoostedPeds.Add(boostedPed.Handle) ? stats.PermanentHealthBoost : 0;
+        boostedPed.MaxHealth = boostedPed.MaxHealth + healthBoost;
         GTA.Ped healedPed = GTA.Game.Player.Character;
-        healedPed.Health = healedPed.Health + stats.PermanentHealthBoost;
+        healedPed.Health = healedPed.Health + healthBoost;
         stats.intervalTitle = settings.GetValue<string>(section, "IntervalTitle", "Evaluating");
-        stats.intervalTitleStartMinutes = settings.GetValue<int>(section, "IntervalTitleStartMinutes", stats.intervalStartMinutes);
         stats.intervalStartMinutes = settings.GetValue<int>(section, "IntervalStartMinutes", 0);
+        stats.intervalTitleStartMinutes = settings.GetValue<int>(section, "IntervalTitleStartMinutes", stats.intervalStartMinutes);
 
         stats.inventory = new Dictionary<XPSystemMulti.ItemType, int>();
         foreach (XPSystemMulti.ItemType item in Enum.GetValues(typeof(XPSystemMulti.ItemType)))

@@ -142,8 +142,9 @@ public partial class XPSystemMulti : Script
                 break;
 
             case ItemType.Kevlar_G:
+                // Read before the call: a Kevlar refused at the cap is not consumed.
+                used = _extendedKevlar < MAX_ARMOR;
                 ActivateKevlar();
-                used = true;
                 break;
 
             case ItemType.RSA_RedeemCode:
@@ -156,7 +157,8 @@ public partial class XPSystemMulti : Script
                 if (!_cadrActive && Function.Call<bool>(Hash.IS_PED_IN_COVER, GTA.Game.Player.Character, false))
                 {
                     ActivateCADR();
-                    used = true;
+                    // ActivateCADR refuses when there is no wanted level; the token is then kept.
+                    used = _cadrActive;
                 }
                 else
                 {

@@ -244,7 +244,7 @@ public partial class XPSystemMulti : Script
             false, false, false
         );
 
-        float moveRate = PERFUME_BUY_DISCOUNT;
+        float moveRate = 0.7f; // 70% speed
         // SET_TIME_SCALE changes the speed of the whole game, not only the player. It stays in
         // effect until another call changes it.
         Function.Call(Hash.SET_TIME_SCALE, moveRate);

@@ -349,6 +349,8 @@ public partial class XPSystemMulti : Script
         if (_methActive)
         {
             Function.Call(Hash.SET_RUN_SPRINT_MULTIPLIER_FOR_PLAYER, Game.Player, 1.0f);
+            Function.Call(Hash.SET_PLAYER_WEAPON_DAMAGE_MODIFIER, Game.Player, 1.0f);
+            Function.Call(Hash.SET_PLAYER_MELEE_WEAPON_DAMAGE_MODIFIER, Game.Player, 1.0f);
             Screen.StopEffect(ScreenEffect.AmmuArmraid);
             Screen.StopEffect(ScreenEffect.ZoomOut);
         }
@@ -521,13 +523,16 @@ public partial class XPSystemMulti : Script
             menu.SelectedIndex = Math.Min(selectedIndex, menu.Items.Count - 1);
         }
 
-        // update cached selection whenever user scrolls
-        menu.SelectedIndexChanged += (object s, SelectedEventArgs e) =>
-        {
-            // The cache is written only when the selection changes, so the index restored next
-            // time is the last one the user scrolled to.
-            _lastSelectedIndex[menu] = menu.SelectedIndex;
-        };
+        // update cached selection whenever user scrolls; removed first, so each menu holds the
+        // handler once however often it is refreshed
+        menu.SelectedIndexChanged -= CacheSelectedIndex;
+        menu.SelectedIndexChanged += CacheSelectedIndex;
+    }
+    private void CacheSelectedIndex(object s, SelectedEventArgs e)
+    {
+        // The cache is written only when the selection changes, so the index restored next
+        // time is the last one the user scrolled to.
+        _lastSelectedIndex[(NativeMenu)s] = ((NativeMenu)s).SelectedIndex;
     }
     private void AddPermanentHealth(int amount)
     {
@@ -536,8 +541,9 @@ public partial class XPSystemMulti : Script
         // schema
         currentCharacter.PermanentHealthBoost += amount;
 
-        // apply immediately
+        // apply immediately, also to the max health an OG enhancer or Carnage restores at its end
         player.MaxHealth += amount;
+        _originalMaxHealth += amount;
         // Health rises by the same amount, so the gap between current and max health stays the
         // same.
         player.Health += amount;
@@ -702,8 +708,10 @@ public partial class XPSystemMulti : Script
         SaveInventory();
         currentCharacter.isGeneratingLoot = false;
 
-        // Reset so same ped isn't reused
+        // Reset so same ped isn't reused; CacheWeaponState copies _lastLootPed back at the end of
+        // this pass, so that is cleared as well
         _lastLootPedPerChar[key] = null;
+        _lastLootPed = null;
     }
     void GenerateCivilianLoot()
     {

@@ -331,6 +331,10 @@ public partial class XPSystemMulti : Script
 
     // Max health of Franklin before buff
     private int _originalMaxHealth;
+    /// <summary>
+    /// Handles of the peds that already carry their character's permanent health boost.
+    /// </summary>
+    private HashSet<int> _healthBoostedPeds = new HashSet<int>();
 
     // -------------------- NVEC EFFECT --------------------
     private bool _nvecActive = false;
@@ -538,9 +542,9 @@ public partial class XPSystemMulti : Script
     private LemonUI.Menus.NativeMenu _activeInventoryMenu;
 
     /// <summary>
-    /// A static flag is shared across every instance of this script in the process.
+    /// Each instance of this script keeps its own flag, so every instance builds its own menus.
     /// </summary>
-    private static bool menusBuilt = false;
+    private bool menusBuilt = false;
 
     // ======================= ITEM CATEGORIES ===========================
     readonly Dictionary<ItemCategory, string> CategoryDisplayNames = new()
@@ -616,9 +620,8 @@ public partial class XPSystemMulti : Script
 
         // Assigns a pool only when the field is still null, so a pool set earlier is kept.
         uiPool ??= new ObjectPool();
-        // menusBuilt is static, so the ledger, level-up and shared menus are built only by the
-        // first instance in this process. An instance created later skips them and leaves its own
-        // menu fields unset.
+        // menusBuilt belongs to this instance, so the ledger, level-up and shared menus are built
+        // once for it, into its own menu fields.
         if (!menusBuilt)
         {
             BuildLedgerMenu();
@@ -626,8 +629,7 @@ public partial class XPSystemMulti : Script
             SetupMenus();
             menusBuilt = true;
         }
-        // Store and NPC buyer menus are not guarded by the static flag, so every instance builds
-        // them again.
+        // Store and NPC buyer menus are not guarded by the flag.
         SetupStore();
         SetupNpcBuyer();
 
