@@ -17,9 +17,9 @@ public partial class XPSystemMulti : Script
     {
         Ped player = Game.Player.Character;
 
-        // A duration of -1 keeps the bystander turning toward the player until another task
-        // replaces it. The animation task below does that.
-        Function.Call(Hash.TASK_TURN_PED_TO_FACE_ENTITY, npc.Handle, player.Handle, -1);
+        // The turn lasts as long as the wait below: the upper-body animation that follows plays
+        // beside the ped's task and does not replace it.
+        Function.Call(Hash.TASK_TURN_PED_TO_FACE_ENTITY, npc.Handle, player.Handle, LootCooldown);
         // Gives the bystander time to face the player before the hand-over starts.
         Wait(LootCooldown);
 
