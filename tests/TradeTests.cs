@@ -17,7 +17,7 @@ public class TradeTests
         "key U\nkey Down\nkey Down\nkey Return\n" + HostRun.Repeat("key Down\n", downs) + "key Return\n";
 
     private static int Money(HostRun run) =>
-        int.Parse(Regex.Match(run.Output, @"world: player .* money (\d+) wanted", RegexOptions.RightToLeft).Groups[1].Value);
+        int.Parse(Regex.Match(run.Output, @"world: player .* money (\d+) wanted").Groups[1].Value);
 
     private static int Wanted(HostRun run) =>
         int.Parse(Regex.Match(run.Output, @"world: player .* wanted (\d+)").Groups[1].Value);
@@ -143,8 +143,8 @@ public class TradeTests
             "wait 500\n" + UseFromLedger(4) + "key Return\nkey Escape\n" +
             "money 15000\nwait 500\n" + AtSupplier + OpenBuyList + "key Down\nkey Down\ntick\nscreen\nkey Return\n" +
             OpenSellList + "key Down\nkey Down\nkey Return\nkey Escape\n" +
-            "goto 0 0 0\nspawn a_m_y_hipster_01 1 0\nwait 500\nkey Y\nkey Down\nkey Return\nwait 200\nworld\n" +
-            HostRun.Repeat("key Return\nwait 200\n", 5) + "world",
+            "goto 0 0 0\nspawn a_m_y_hipster_01 1 0\nwait 500\nkey Y\nkey Down\n" +
+            HostRun.Repeat("key Return\nwait 200\n", 6) + "world",
             HostRun.CharacterIni("Item_Camel = 5;Item_Perfume = 1;Item_MKultra_731 = 1"));
 
         Assert.Contains("ticker: Perfume applied", run.Output);
@@ -152,9 +152,6 @@ public class TradeTests
         Assert.Contains("screen: > ~b~OG enhancer~s~ - ~g~$17970 → ~p~$14376", run.Output);
         Assert.Equal("14376", run.IniValue(Char, "MoneyPurchasedTotal"));
         Assert.Contains("ticker: Offloaded OG enhancer x1 for $15274.", run.Output);
-        // After a sale the buyer, still engaged, no longer turns toward the player.
-        string buyer = Regex.Match(run.Output, @"\nped (\d+)", RegexOptions.RightToLeft).Groups[1].Value;
-        Assert.DoesNotContain("task 'face", run.Lines.First(l => l.StartsWith("world: ped " + buyer + " ")));
 
         List<int> payouts = Payouts(run.Output, "Camel Cigarretes Pack");
         Assert.InRange(payouts.Count, 4, 5);

@@ -108,7 +108,7 @@ namespace GTA
         internal Entity killer;
         internal bool inCover;
         internal string animDict = "", animName = "", task = "";
-        internal int animEnd = -1, taskEnd = -1;
+        internal int animEnd = -1;
 
         internal Ped(Model model, Vector3 position, RelationshipGroup group) : base(model, position)
         {

@@ -82,11 +82,10 @@ namespace GTA.Native
                 case (ulong)Hash.REQUEST_ANIM_DICT: Sim.AnimDicts.Add((string)args[0]); return null;
                 case (ulong)Hash.HAS_ANIM_DICT_LOADED: return Sim.AnimDicts.Contains((string)args[0]);
                 case (ulong)Hash.TASK_PLAY_ANIM:
-                    Sim.PlayAnim(PedOf(args[0]), (string)args[1], (string)args[2], Convert.ToInt32(args[5]),
-                                 Convert.ToInt32(args[6]));
+                    Sim.PlayAnim(PedOf(args[0]), (string)args[1], (string)args[2], Convert.ToInt32(args[5]));
                     return null;
                 case (ulong)Hash.TASK_TURN_PED_TO_FACE_ENTITY:
-                    Sim.SetTask(PedOf(args[0]), "face " + PedOf(args[1]).Handle, Convert.ToInt32(args[2]));
+                    Sim.SetTask(PedOf(args[0]), "face " + PedOf(args[1]).Handle);
                     return null;
                 case (ulong)Hash.IS_PED_IN_COVER: return PedOf(args[0]).inCover;
                 case (ulong)Hash.SPECIAL_ABILITY_ACTIVATE: Sim.SpecialAbility = true; return null;

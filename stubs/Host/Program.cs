@@ -57,23 +57,18 @@ namespace GTA
             return ped;
         }
 
-        /// <summary>
-        /// A positive duration ends the task after that many ms; otherwise it runs until another task.
-        /// </summary>
-        public static void SetTask(Ped ped, string task, int duration = -1)
+        public static void SetTask(Ped ped, string task)
         {
             ped.task = task;
-            ped.taskEnd = duration > 0 ? GameTime + duration : -1;
             ped.animDict = ped.animName = "";
         }
 
         /// <summary>
         /// A positive duration ends the animation after that many ms; -1 plays it until another task.
-        /// The secondary flag (32) plays it beside the ped's task instead of replacing it.
         /// </summary>
-        public static void PlayAnim(Ped ped, string dict, string anim, int duration, int flags)
+        public static void PlayAnim(Ped ped, string dict, string anim, int duration)
         {
-            if ((flags & 32) == 0) SetTask(ped, "anim");
+            ped.task = "anim";
             ped.animDict = dict;
             ped.animName = anim;
             ped.animEnd = duration > 0 ? GameTime + duration : -1;
@@ -312,7 +307,7 @@ namespace GTA
             foreach (Ped ped in Sim.Peds.Where(x => x != c))
                 Sim.Print($"world: ped {ped.Handle} model {ped.Model.Hash} at {ped.Position} health {ped.Health}" +
                           $"{(ped.IsDead ? " dead" : "")}{(ped.RelationshipGroup == Sim.CopGroup ? " cop" : "")}" +
-                          $"{(ped.IsPersistent ? " persistent" : "")} task '{(ped.taskEnd < 0 || Sim.GameTime < ped.taskEnd ? ped.task : "")}' anim '{ped.animDict}/{ped.animName}'");
+                          $"{(ped.IsPersistent ? " persistent" : "")} task '{ped.task}' anim '{ped.animDict}/{ped.animName}'");
             foreach (Vehicle vehicle in Sim.Vehicles)
                 Sim.Print($"world: vehicle {vehicle.Handle} model {vehicle.Model.Hash} at {vehicle.Position}{(vehicle.IsPersistent ? " persistent" : "")}");
             foreach (Blip blip in Sim.Blips)
